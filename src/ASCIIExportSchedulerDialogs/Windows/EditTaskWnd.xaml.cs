@@ -18,6 +18,7 @@ namespace ASCIIExportSchedulerDialogs.Windows
         public EditTaskWnd()
         {
             InitializeComponent();
+            SchedulerControl.symbolListControl.PreviewTextInput += symbolListControl_PreviewTextInput;
         }
 
         void Window_Closing(object sender, CancelEventArgs e)
@@ -35,7 +36,7 @@ namespace ASCIIExportSchedulerDialogs.Windows
                 }
             }
             // To avoid memory leaks
-            if (VMContext != null)
+            if (!e.Cancel && VMContext != null)
             {
                 VMContext.Dispose();
             }

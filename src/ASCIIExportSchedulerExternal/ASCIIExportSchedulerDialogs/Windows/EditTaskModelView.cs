@@ -5,7 +5,6 @@ using System.Windows.Input;
 using ASCIIExportSchedulerDialogs.Misc;
 using ASCIIExportSсhedulerLib;
 using SimplesNet;
-using SimplesNet.IO;
 using System.Globalization;
 using System.Windows;
 using WPFControls;
@@ -22,6 +21,7 @@ using ASCIIExportSchedulerDialogs.Models;
 using System.Windows.Data;
 using TaskSchedulerLib;
 using System.Windows.Interop;
+using eDaysOfWeek = TaskSchedulerLib.EnumTypes.TypeDays;
 
 namespace ASCIIExportSchedulerDialogs.Windows
 {

@@ -240,8 +240,7 @@ namespace TaskScheduler
 
         public void DeleteFolder(string subFolderName, int flags)
         {
-            Find(Path, subFolderName);
-            Folders.Remove(Combine(Path, subFolderName));
+            Folders.Remove(Find(Path, subFolderName).Path);
         }
 
         public IRegisteredTask RegisterTaskDefinition(string path, ITaskDefinition definition, int flags, object userId,

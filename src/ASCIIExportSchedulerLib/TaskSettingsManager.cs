@@ -32,10 +32,14 @@ namespace ASCIIExportSсhedulerLib
         /// <summary>
         /// Reads the saved tasks; with no file there are none.
         /// </summary>
+        /// <exception cref="IOException">The file is there but cannot be read: no later Save may overwrite it.</exception>
         public void Load()
         {
             string error;
-            Load(SerializationPath, out error, true, true);
+            if (!Load(SerializationPath, out error, true, true) && File.Exists(SerializationPath))
+            {
+                throw new IOException(error);
+            }
         }
 
         /// <summary>

@@ -37,6 +37,8 @@ namespace ASCIIExportSchedulerDialogs
 			}
 			catch (Exception)
             {
+				// The COM caller gets the failure as the call's HRESULT
+				throw;
 			}
 		}
 

@@ -58,8 +58,12 @@ namespace ASCIIExportSchedulerDialogs
 
         public void RemoveTask(string _taskName)
         {
+            if (!remove_from_scheduler(_taskName))
+            {
+                // the scheduler still runs it: it stays in the list
+                return;
+            }
             m_settings.RemoveTask(_taskName);
-            remove_from_scheduler(_taskName);
             m_settings.Save();
         }
 
@@ -68,12 +72,12 @@ namespace ASCIIExportSchedulerDialogs
             return m_settings.GetTask(_taskName);
         }
 
-        void remove_from_scheduler(string name)
+        bool remove_from_scheduler(string name)
         {
             if (Environment.OSVersion.Version.Major < 6)
             {
                 // error: WinScheduler api doesn't present on Win2k/XP
-                return;
+                return true;
             }
             try
             {
@@ -84,10 +88,16 @@ namespace ASCIIExportSchedulerDialogs
                 }
                 tService.ClearIsMissing(_folder);
             }
-            catch (Exception)
+            catch (System.IO.FileNotFoundException)
             {
+                // the task is not registered
             }
-
+            catch (Exception e)
+            {
+                CustomMessageBox.Show(e.Message, "Scheduler API Exception", CustomMessageBoxButtons.OK, CustomMessageBoxImage.Error, CustomMessageBoxResult.OK, null, 500, 400, false);
+                return false;
+            }
+            return true;
         }
 
         bool try_add_to_scheduler(TaskSettings _settings)

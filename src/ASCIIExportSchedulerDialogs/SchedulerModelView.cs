@@ -66,6 +66,10 @@ namespace ASCIIExportSchedulerDialogs
 
                 _collView = new CollectionViewSource();
                 _collView.Source = _table_tasks;
+                if (_sortColumn != null)
+                {
+                    _collView.SortDescriptions.Add(new SortDescription(_sortColumn, _sortDirection));
+                }
 
                 OnPropertyChanged(() => TableItems);
                 OnPropertyChanged(() => TasksDataView);
@@ -225,9 +229,9 @@ namespace ASCIIExportSchedulerDialogs
             {
                 foreach (TaskItem item in cItems)
                 {
+                    res_id = TasksDataView.IndexOf(item);
                     OnRemoveTask(item.TaskName);
 
-                    res_id = TableItems.IndexOf(item);
                     TableItems.Remove(item);
                 }
 
@@ -263,7 +267,7 @@ namespace ASCIIExportSchedulerDialogs
                     editTaskModel.ApplySettings();
                     OnAddTask(editTaskModel.Task);
 
-                    SelectedTask = owner.taskList.Items.Count - 1;
+                    SelectedTask = TasksDataView.IndexOf(new TaskItem(editTaskModel.Task));
                 }
             });
 

@@ -24,6 +24,11 @@ namespace ASCIIExportSchedulerDialogs
         /// The folder the task exports to.
         /// </summary>
         public string Path { get; }
+
+        // A row stands for its task: the same task in a rebuilt list is an equal row.
+        public override bool Equals(object obj) => obj is TaskItem && ((TaskItem)obj).TaskName == TaskName;
+
+        public override int GetHashCode() => TaskName.GetHashCode();
     }
 
     /// <summary>

@@ -77,6 +77,12 @@ namespace ASCIIExportSchedulerDialogs.Windows
             symbolsAddWorker.RunWorkerCompleted += (sender, args) =>
             {
                 if (!_disposed) symbolsAddWorker.RunWorkerAsync();
+                else
+                {
+                    // the worker has ended for good: its wait handles go with it
+                    symbolWorkerEventShowDlg.Dispose();
+                    symbolWorkerEventReadSymbols.Dispose();
+                }
             };
             symbolsAddWorker.ProgressChanged += addSymbolsProgress;
             symbolsAddWorker.RunWorkerAsync();
@@ -1652,6 +1658,13 @@ namespace ASCIIExportSchedulerDialogs.Windows
                 (Task.SynchronizeTimeZones != SyncAcrossTimeZones)
                 || (Task.DynamicFromTime != DynamicFromTime)
                 || (Task.ExportMilliseconds != ExportMilliseconds)
+                || (Task.ExportSymbol != ExportSymbol)
+                || (Task.ExportDescription != ExportDescription)
+                || (Task.AppendDataSameFile != AppendDataSameFile)
+                || (Task.IsEnabled != IsEnabled)
+                || !TickFieldsColl.FindAll(_ => _.Checked).Select(_ => _.Field).SequenceEqual(Task.FieldsTick)
+                || !MinuteFieldsColl.FindAll(_ => _.Checked).Select(_ => _.Field).SequenceEqual(Task.FieldsMinute)
+                || !DayFieldsColl.FindAll(_ => _.Checked).Select(_ => _.Field).SequenceEqual(Task.FieldsDay)
                 || (Task.SaveASCIIPath != SavePath);
             }
         }
@@ -1830,6 +1843,8 @@ namespace ASCIIExportSchedulerDialogs.Windows
                             wnd as Window, 500, 400, false))
                         {
                             case CustomMessageBoxResult.Yes:
+                                // asks again if the settings cannot be saved and the dialog stays open
+                                _wasChangedCheckedOnce = false;
                                 ApplyCommand.Execute(wnd);
                                 return;
                             case CustomMessageBoxResult.No:

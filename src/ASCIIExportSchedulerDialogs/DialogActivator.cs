@@ -15,7 +15,7 @@ namespace ASCIIExportSchedulerDialogs
 	[ComVisible(true)]
 	public sealed class DialogActivator : IASCIIExportSchedulerDlg
 	{
-		#region IASCIIExportSchedulerDialogs Members
+		#region IASCIIExportSchedulerDlg Members
 
 		public void Show(int parent)
 		{
@@ -23,10 +23,10 @@ namespace ASCIIExportSchedulerDialogs
 			{
 				var wndMngDlg = new MainWindow();
 
-				WindowInteropHelper helper2 = new WindowInteropHelper(wndMngDlg);
+				WindowInteropHelper helper = new WindowInteropHelper(wndMngDlg);
 				if (parent != 0)
 				{
-					helper2.Owner = new System.IntPtr(parent);
+					helper.Owner = new System.IntPtr(parent);
 				}
 				ButtonsHidder.CreateHidder(wndMngDlg);
 				wndMngDlg.DataContext = new SchedulerModelView();
@@ -42,6 +42,6 @@ namespace ASCIIExportSchedulerDialogs
 			}
 		}
 
-		#endregion IASCIIExportSchedulerDialogs Members
+		#endregion IASCIIExportSchedulerDlg Members
 	}
 }

@@ -140,8 +140,7 @@ namespace ASCIIExportSchedulerDialogs
         {
             get
             {
-                var res = m_tasks.CurrentTasks.Keys.ToArray();
-                return res;
+                return m_tasks.CurrentTasks.Keys.ToArray();
             }
         }
 
@@ -392,15 +391,15 @@ namespace ASCIIExportSchedulerDialogs
                 var defaultTopPos = (int)UIHelper.GetDefaultTopPosition(Screen.PrimaryScreen, ASCIISched_Height);
                 if (_ASCIISched_Top == null)
                 {
-                    double h = defaultTopPos;
-                    RegHelpers.ReadRegistryDouble(RegMain, "ASCIISched_Top", ref h);
-                    _ASCIISched_Top = (int)h;
+                    double top = defaultTopPos;
+                    RegHelpers.ReadRegistryDouble(RegMain, "ASCIISched_Top", ref top);
+                    _ASCIISched_Top = (int)top;
                 }
                 if (_ASCIISched_Left == null)
                 {
-                    double t = (int)UIHelper.GetDefaultLeftPosition(Screen.PrimaryScreen, ASCIISched_Width);
-                    RegHelpers.ReadRegistryDouble(RegMain, "ASCIISched_Left", ref t);
-                    _ASCIISched_Left = (int)t;
+                    double left = UIHelper.GetDefaultLeftPosition(Screen.PrimaryScreen, ASCIISched_Width);
+                    RegHelpers.ReadRegistryDouble(RegMain, "ASCIISched_Left", ref left);
+                    _ASCIISched_Left = (int)left;
                 }
                 if (!Screen.AllScreens.Any(s => s.WorkingArea.Contains(_ASCIISched_Left.Value, _ASCIISched_Top.Value)))
                 {
@@ -424,15 +423,15 @@ namespace ASCIIExportSchedulerDialogs
 
                 if (_ASCIISched_Top == null)
                 {
-                    double h = (int)UIHelper.GetDefaultTopPosition(Screen.PrimaryScreen, ASCIISched_Height);
-                    RegHelpers.ReadRegistryDouble(RegMain, "ASCIISched_Top", ref h);
-                    _ASCIISched_Top = (int)h;
+                    double top = UIHelper.GetDefaultTopPosition(Screen.PrimaryScreen, ASCIISched_Height);
+                    RegHelpers.ReadRegistryDouble(RegMain, "ASCIISched_Top", ref top);
+                    _ASCIISched_Top = (int)top;
                 }
                 if (_ASCIISched_Left == null)
                 {
-                    double l = defaultLeftPos;
-                    RegHelpers.ReadRegistryDouble(RegMain, "ASCIISched_Left", ref l);
-                    _ASCIISched_Left = (int)l;
+                    double left = defaultLeftPos;
+                    RegHelpers.ReadRegistryDouble(RegMain, "ASCIISched_Left", ref left);
+                    _ASCIISched_Left = (int)left;
                 }
                 if (!Screen.AllScreens.Any(s => s.WorkingArea.Contains(_ASCIISched_Left.Value, _ASCIISched_Top.Value)))
                 {
@@ -523,7 +522,7 @@ namespace ASCIIExportSchedulerDialogs
                 RegHelpers.SaveRegistryString(RegMain, "ASCIISched_ColWState", ASCIISched_ColWState.ToString());
                 RegHelpers.SaveRegistryString(RegMain, "ASCIISched_ColWPath", ASCIISched_ColWPath.ToString());
             }
-            catch (Exception ex) { }
+            catch (Exception) { }
             _disposed = true;
         }
     }

@@ -136,8 +136,7 @@ namespace ASCIIExportSchedulerDialogs
 
                 // triggers
 
-                ITriggerCollection _triggers = _task.Triggers;
-                ITrigger _trigger = _triggers.Create(_to_scheduler_triggerType(_settings.PeriodType, _settings.MonthDaysOption));
+                ITrigger _trigger = _task.Triggers.Create(_to_scheduler_triggerType(_settings.PeriodType, _settings.MonthDaysOption));
 
                 if (_settings.LastTimeRun < _settings.FirstRun)
                 {

@@ -1226,7 +1226,7 @@ namespace ASCIIExportSchedulerDialogs.Windows
 
         Dictionary<int, TypeDaysNum> DaysAdapter = new Dictionary<int, TypeDaysNum>
         {
-            {-1, TypeDaysNum.None},
+            {LastDayIdent, TypeDaysNum.None},
             {1, TypeDaysNum.One},
             {2, TypeDaysNum.Two},
             {3, TypeDaysNum.Three},

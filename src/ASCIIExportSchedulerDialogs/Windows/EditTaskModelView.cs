@@ -112,10 +112,10 @@ namespace ASCIIExportSchedulerDialogs.Windows
             ExportMilliseconds = Task.ExportMilliseconds;
             ExportSymbol = Task.ExportSymbol;
             ExportDescription = Task.ExportDescription;
-            ExportFromTime = new DateTime?(Task.ExportFrom);
+            ExportFromTime = Task.ExportFrom;
             DynamicFromTime = Task.DynamicFromTime;
             SyncAcrossTimeZones = Task.SynchronizeTimeZones;
-            StartTime = new DateTime?(Task.FirstRun);
+            StartTime = Task.FirstRun;
             SelectedDayOption = (int)Task.MonthDaysOption;
             _months.UnionWith(Task.Months);
             _weeklyBasisDays.UnionWith(Task.WeeklyBasisDays);
@@ -1076,13 +1076,13 @@ namespace ASCIIExportSchedulerDialogs.Windows
             }
         }
 
-        int _recure_every;
+        int _recur_every;
         public int RecurEvery
         {
-            get { return _recure_every; }
+            get { return _recur_every; }
             set
             {
-                _recure_every = value;
+                _recur_every = value;
                 OnPropertyChanged(() => RecurEvery);
             }
         }
@@ -1449,7 +1449,7 @@ namespace ASCIIExportSchedulerDialogs.Windows
 
         bool CannotSave_CheckFields(out List<SymbolItem> emptyFieldsItems)
         {
-            emptyFieldsItems = new List<SymbolItem>(TableSymbols.Where(_1 => _1.Fields == 0));
+            emptyFieldsItems = new List<SymbolItem>(TableSymbols.Where(item => item.Fields == 0));
             return emptyFieldsItems.Count > 0;
         }
 
@@ -1485,8 +1485,8 @@ namespace ASCIIExportSchedulerDialogs.Windows
 
                     foreach (string f in lFiles)
                     {
-                        var ff = f.Remove(0, 1 + f.LastIndexOfAny(new Char[] { '/', '\\' }));
-                        if (ff.StartsWith(fName))
+                        var existingFileName = f.Remove(0, 1 + f.LastIndexOfAny(new Char[] { '/', '\\' }));
+                        if (existingFileName.StartsWith(fName))
                         {
                             bhasfileconf = true;
                             lstConfWithFiles.Add(item);
@@ -1505,7 +1505,7 @@ namespace ASCIIExportSchedulerDialogs.Windows
                             strSymbs += string.Format("{0}-{1}-{2}-{3}{4}", item.SymbolName, item.SymbolDataFeed, item.SymbolExchange, item.SymbolCategory, Environment.NewLine);
                         else
                         {
-                            strSymbs += string.Format("...");
+                            strSymbs += "...";
                             break;
                         }
                     }
@@ -1566,11 +1566,11 @@ namespace ASCIIExportSchedulerDialogs.Windows
                 }
                 if (_selected_trigger == TaskPeriodTypes.Months)
                 {
-                    var b1 = SelectedDayOption == 0 && !_days.Any();
-                    var b2 = SelectedDayOption == 1 && !_weeklyBasisDays.Any();
-                    var b3 = SelectedDayOption == 1 && !_daysOfWeek.Any();
+                    var noDayNumbers = SelectedDayOption == 0 && !_days.Any();
+                    var noWeeks = SelectedDayOption == 1 && !_weeklyBasisDays.Any();
+                    var noWeekDays = SelectedDayOption == 1 && !_daysOfWeek.Any();
 
-                    if (b1 || b2 || b3)
+                    if (noDayNumbers || noWeeks || noWeekDays)
                     {
                         CustomMessageBox.Show(Ex.Resources.EditTaskModelView_CannotSave_CheckEmptyLists_Days_Empty_,
                         MVTitle, CustomMessageBoxButtons.OK, CustomMessageBoxImage.Warning, CustomMessageBoxResult.OK, wnd, 500, 400, false);
@@ -1598,16 +1598,14 @@ namespace ASCIIExportSchedulerDialogs.Windows
                 if (symbolListWasChanged) return true;
                 if ((int)Task.PeriodType != SelectedTrigger) return true;
 
-                var v0 = Task.FirstRun;
-                if (StartTime == null || v0 != StartTime.GetValueOrDefault()) return true;
+                if (StartTime == null || Task.FirstRun != StartTime.GetValueOrDefault()) return true;
 
                 if (Task.PeriodType == TaskPeriodTypes.Days || Task.PeriodType == TaskPeriodTypes.Weeks)
                 {
                     if (Task.RecurEvery != RecurEvery) return true;
                 }
 
-                var v1 = Task.ExportFrom;
-                if (ExportFromTime == null || v1 != ExportFromTime.GetValueOrDefault()) return true;
+                if (ExportFromTime == null || Task.ExportFrom != ExportFromTime.GetValueOrDefault()) return true;
 
                 if (SelectedTimeZone != (int)Task.TimeZone) return true;
 
@@ -1986,17 +1984,16 @@ namespace ASCIIExportSchedulerDialogs.Windows
                     if (TableSymbols.Count == 0) return;
                     try
                     {
-                        var d = DateTime.Now;
+                        var now = DateTime.Now;
                         if (DateTime.MinValue != lastUpdate)
                         {
-                            var v = d.Subtract(lastUpdate);
-                            if (v.TotalMilliseconds > 1000) navigationString = "";
+                            if (now.Subtract(lastUpdate).TotalMilliseconds > 1000) navigationString = "";
                         }
                         var tempNavStr = navigationString + (char)letter;
 
                         try
                         {
-                            var item = TableSymbols.First(_1 => _1.SymbolName.StartsWith(tempNavStr, StringComparison.OrdinalIgnoreCase));
+                            var item = TableSymbols.First(symbol => symbol.SymbolName.StartsWith(tempNavStr, StringComparison.OrdinalIgnoreCase));
                             if (item != null)
                             {
                                 SelectedSymbolIndex = TableSymbols.IndexOf(item);
@@ -2009,7 +2006,7 @@ namespace ASCIIExportSchedulerDialogs.Windows
 
                         }
 
-                        lastUpdate = d;
+                        lastUpdate = now;
                     }
                     catch (Exception ex)
                     {

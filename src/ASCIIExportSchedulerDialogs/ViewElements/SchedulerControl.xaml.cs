@@ -19,7 +19,7 @@ namespace ASCIIExportSchedulerDialogs.ViewElements
             EditTaskModelView vmContext = DataContext as EditTaskModelView;
             if (vmContext != null)
             {
-                vmContext.TableSymbolsSelected = symbolListControl.SelectedItems; ;
+                vmContext.TableSymbolsSelected = symbolListControl.SelectedItems;
             }
         }
 

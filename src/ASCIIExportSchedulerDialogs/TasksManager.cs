@@ -146,7 +146,7 @@ namespace ASCIIExportSchedulerDialogs
                 _trigger.StartBoundary = _settings.FirstRun.ToString("s");
                 _trigger.EndBoundary = _settings.LastTimeRun.ToString("s");
 
-                _fill_trigger_(ref _trigger, _settings);
+                _fill_trigger(ref _trigger, _settings);
 
                 IExecAction execAction = (IExecAction)_task.Actions.Create(_TASK_ACTION_TYPE.TASK_ACTION_EXEC);
 
@@ -202,7 +202,7 @@ namespace ASCIIExportSchedulerDialogs
             return _TASK_TRIGGER_TYPE2.TASK_TRIGGER_TIME;
         }
 
-        void _fill_trigger_(ref ITrigger trigger, TaskSettings _settings)
+        void _fill_trigger(ref ITrigger trigger, TaskSettings _settings)
         {
             switch (_settings.PeriodType)
             {
